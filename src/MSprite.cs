@@ -441,7 +441,7 @@ namespace MonstersShootinMonsters
 			}
 		}
 		
-		private Vector2 AngletoVector(float angle)
+		public Vector2 AngletoVector(float angle)
 		{
 			Vector2 r = Vector2.Zero;
 			r.X = (float)Math.Sin(angle);
