@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Xunit;
 
@@ -41,8 +42,13 @@ namespace MonstersShootinMonsters
 			}
 		}
 		
+		[DllImport("libSDL2-2.0.so.0")]
+		static extern bool SDL_SetHint(string name, string value);
+		
 		public static void Run(Func<Game1, VirtualGamePad, int, bool> step)
 		{
+			// Mesa's GLX crashes on a second SDL video session in one process; EGL does not.
+			SDL_SetHint("SDL_VIDEO_X11_FORCE_EGL", "1");
 			Play play;
 			using (Game1 game = new Game1())
 			{
@@ -52,6 +58,14 @@ namespace MonstersShootinMonsters
 			}
 			if (play.failed != null)
 				throw play.failed;
+		}
+		
+		// Leaves the stage to the test: its monsters go, and an msmall far off keeps it from being cleared.
+		public static void Clear(Game1 game)
+		{
+			foreach (MSprite s in game.sprites)
+				if (s.isamonster) s.Trash = true;
+			game.Add(null, Behavior.msmall, new Vector2(900, 3300), 3, 0f, Vector2.Zero, Color.White);
 		}
 		
 		// From the start: the splash cut short, then A on the menu's "play"; stage 1 is then
