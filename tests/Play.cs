@@ -49,6 +49,8 @@ namespace MonstersShootinMonsters
 		{
 			// Mesa's GLX crashes on a second SDL video session in one process; EGL does not.
 			SDL_SetHint("SDL_VIDEO_X11_FORCE_EGL", "1");
+			foreach (string lib in new string[] { "libGL.so.1", "libEGL.so.1", "libEGL_mesa.so.0", "libglapi.so.0", "/usr/lib/aarch64-linux-gnu/dri/swrast_dri.so" })
+				NativeLibrary.Load(lib);
 			Play play;
 			using (Game1 game = new Game1())
 			{
