@@ -71,8 +71,10 @@ namespace MonstersShootinMonsters
 			case Behavior.mmgun: case Behavior.mlgun: case Behavior.msgun: case Behavior.mpgun: case Behavior.procket: case Behavior.mrocket: case Behavior.hrocket: w = 44; break;
 			case Behavior.pexplosion: case Behavior.mexplosion: w = 370; break;
 			case Behavior.bvirus: case Behavior.svirus: w = 116; break;
-			case Behavior.snakehole: case Behavior.sblock: case Behavior.mpplow: w = 256; break;
-			case Behavior.mshead: case Behavior.msbody: case Behavior.bblock: w = 240; break;
+			case Behavior.snakehole: case Behavior.mpplow: w = 256; break;
+			case Behavior.mshead: case Behavior.msbody: w = 240; break;
+			case Behavior.sblock: w = 124; break;
+			case Behavior.bblock: w = 248; break;
 			case Behavior.mplow: w = 196; break;
 			}
 			return new Point(w, w);
@@ -114,8 +116,8 @@ namespace MonstersShootinMonsters
 					Add(null, Behavior.menutile, new Vector2(x, y), x + y, 0f, Vector2.Zero, new Color(64, 64, 64, 64));
 			panel = Add(null, Behavior.background, new Vector2(screenwidth / 2, screenheight / 2), 0, 0f, Vector2.Zero, Color.Gold);
 			panel.CM = 0.3f;
-			Add(panel, Behavior.menu, new Vector2(screenwidth / 2, screenheight / 2 - 40), 0, 0f, Vector2.Zero, Color.Gray);
-			Add(panel, Behavior.menu, new Vector2(screenwidth / 2, screenheight / 2 + 40), 1, 0f, Vector2.Zero, Color.Gray);
+			Add(panel, Behavior.menu, new Vector2(screenwidth / 2, screenheight / 2 - 40), 0, 0f, Vector2.Zero, Color.DimGray);
+			Add(panel, Behavior.menu, new Vector2(screenwidth / 2, screenheight / 2 + 40), 1, 0f, Vector2.Zero, Color.DimGray);
 		}
 		
 		// A random place in the interior, at least 600 from the player.
@@ -194,7 +196,7 @@ namespace MonstersShootinMonsters
 				MSprite m = Add(null, Behavior.mplow, l, 60, 0f, Plow(l), Color.SlateGray);
 				m.isaboss = true;
 				Add(m, Behavior.mpplow, l, 20, 0f, Vector2.Zero, Color.LightSlateGray);
-				Add(m, Behavior.mpgun, l, 1, 0f, Vector2.Zero, Color.Gray);
+				Add(m, Behavior.mpgun, l, 1, 0f, Vector2.Zero, Color.DimGray);
 				for (int i = 0; i < 10; i++)
 				{
 					MSprite b = Add(null, i % 2 == 0 ? Behavior.sblock : Behavior.bblock, Place(), i % 2 == 0 ? 4 : 10, 0f, Vector2.Zero, Color.SandyBrown);
@@ -265,7 +267,7 @@ namespace MonstersShootinMonsters
 			
 			if (panel != null)
 				foreach (MSprite s in sprites)
-					if (s.B == Behavior.menu) s.Col = Color.Gray;
+					if (s.B == Behavior.menu) s.Col = Color.DimGray;
 			
 			int n = sprites.Count;
 			Vector2[] ol = new Vector2[n];

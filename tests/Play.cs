@@ -42,6 +42,15 @@ namespace MonstersShootinMonsters
 			}
 		}
 		
+		// Each Game's SDL_Quit unloads the GL libraries, which the next Game in this process then
+		// calls into at stale addresses: keep them loaded for the whole test run.
+		static Play()
+		{
+			string arch = RuntimeInformation.ProcessArchitecture == Architecture.Arm64 ? "aarch64" : "x86_64";
+			foreach (string lib in new string[] { "libGL.so.1", "libEGL.so.1", "libEGL_mesa.so.0", "libglapi.so.0", "/usr/lib/" + arch + "-linux-gnu/dri/swrast_dri.so" })
+				NativeLibrary.Load(lib);
+		}
+		
 		[DllImport("libSDL2-2.0.so.0")]
 		static extern bool SDL_SetHint(string name, string value);
 		
@@ -49,8 +58,6 @@ namespace MonstersShootinMonsters
 		{
 			// Mesa's GLX crashes on a second SDL video session in one process; EGL does not.
 			SDL_SetHint("SDL_VIDEO_X11_FORCE_EGL", "1");
-			foreach (string lib in new string[] { "libGL.so.1", "libEGL.so.1", "libEGL_mesa.so.0", "libglapi.so.0", "/usr/lib/aarch64-linux-gnu/dri/swrast_dri.so" })
-				NativeLibrary.Load(lib);
 			Play play;
 			using (Game1 game = new Game1())
 			{
