@@ -135,8 +135,9 @@ namespace MonstersShootinMonsters
 			panel = null;
 			List<MSprite> keep = player == null ? new List<MSprite>() : sprites.FindAll(s => s == player || s.P == player);
 			sprites.Clear();
-			Add(null, Behavior.lsquare, new Vector2(512, 512), 0, 0f, Vector2.Zero, Color.DimGray).S = 1.5f;
-			sprites[0].UpdateBounding();
+			MSprite level = Add(null, Behavior.lsquare, new Vector2(512, 512), 0, 0f, Vector2.Zero, Color.DimGray);
+			level.S = 1.5f;
+			level.UpdateBounding();
 			int kind = n % 2 == 1 ? 0 : (n / 2 - 1) % 3 + 1;
 			Behavior floor = kind == 1 ? Behavior.mstile : kind == 2 ? Behavior.vstile : Behavior.btile;
 			for (float x = inmin + 64; x < inmax; x += 128)
