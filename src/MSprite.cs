@@ -452,6 +452,7 @@ namespace MonstersShootinMonsters
 		public Vector2 Behave(PlayerIndex Player, Vector2 ploc, Vector2 offset, int screenwidth, int screenheight, float scale, float speed)
 		{
 			Vector2 ol = L;
+			float oR = R;
 			if (P != null)
 			{
 				// Listed kinds steer themselves relative to their parent, so their location is not
@@ -1000,11 +1001,11 @@ namespace MonstersShootinMonsters
 			{
 				HP--;
 				int h;
-				// HP counts down from at most 384: brightness ramps up over HP 384 to 256, holds
-				// at 255, then fades out below 128. A starting HP above 384 gives a negative value
-				// that wraps when cast to byte.
+				// HP counts down from at most 384: brightness ramps up over HP 384 to 257, holds
+				// at 255 from 256, then fades out below 128. A starting HP above 384 gives a
+				// negative value that wraps when cast to byte.
 				if (HP < 128) h = (HP * 2);
-				else if (HP < 256) h = 255;
+				else if (HP <= 256) h = 255;
 				else h = (384 - HP)*2;
 				
 				Col.R=(byte)h;
@@ -1054,7 +1055,7 @@ namespace MonstersShootinMonsters
 			L += V;
 			
 			// Update our bounding to incorporate new position/rotation
-			if (ol != L) UpdateBounding();
+			if (ol != L || oR != R) UpdateBounding();
 			
 			return offset;
 		}
