@@ -253,7 +253,7 @@ namespace MonstersShootinMonsters
 				{
 					// Four small circles spaced pi/16 apart, starting at 3 pi/32 past R, cover an
 					// arc of about 0.29 rad on the ring.
-					float ta = (float)i * (float)Math.PI/16f + (float)Math.PI * 3f / 32f + R;
+					float ta = i * (float)Math.PI/16f + (float)Math.PI * 3f / 32f + R;
 					BS[i].Center.X = L.X + (float)(Math.Sin(ta) * 46);
 					BS[i].Center.Y = L.Y - (float)(Math.Cos(ta) * 46);
 					BS[i].Radius = 6;
@@ -271,7 +271,7 @@ namespace MonstersShootinMonsters
 				while (BS.Count < 4) BS.Add(new BoundingCircle());
 				for (int i = 0; i < 4; i++)
 				{
-					float ta = (float)i * (float)Math.PI/16f + (float)Math.PI * 3f / 32f + R;
+					float ta = i * (float)Math.PI/16f + (float)Math.PI * 3f / 32f + R;
 					BS[i].Center.X = L.X + (float)(Math.Sin(ta) * 184);
 					BS[i].Center.Y = L.Y - (float)(Math.Cos(ta) * 184);
 					BS[i].Radius = 16;
@@ -723,7 +723,7 @@ namespace MonstersShootinMonsters
 				// the side, so a growing PD pushes this link further out every frame.
 				Vector2 vec5 = AngletoVector(P.R);
 				Vector2 niv5 = AngletoVector(P.R + (float)Math.PI/2);
-				L = P.L + vec5 * (float)(PD + 2) * 15f - niv5 * 29f;
+				L = P.L + vec5 * (PD + 2) * 15f - niv5 * 29f;
 				R = P.R;
 				break;
 				
@@ -731,7 +731,7 @@ namespace MonstersShootinMonsters
 			case Behavior.pgchain2:
 				vec5 = AngletoVector(P.R);
 				niv5 = AngletoVector(P.R + (float)Math.PI/2);
-				L = P.L + vec5 * (float)(PD + 2) * 15f - niv5 * 29f;
+				L = P.L + vec5 * (PD + 2) * 15f - niv5 * 29f;
 				R = P.R;
 				break;
 				
@@ -742,10 +742,10 @@ namespace MonstersShootinMonsters
 				// This link trails its own angle and then blends toward the parent's angle with
 				// weight 2 against PD, so links further out (larger PD) lag more, e.g. PD 6 moves
 				// a quarter of the way.
-				L = P.L + vec5 * (float)(PD) * 15f - niv5 * 29f;
+				L = P.L + vec5 * PD * 15f - niv5 * 29f;
 				while (R - P.R > Math.PI) R -= (float)Math.PI*2f;
 				while (P.R - R > Math.PI) R += (float)Math.PI*2f;
-				R = (R * (float)PD + P.R * 2f) / (float)(PD + 2);
+				R = (R * PD + P.R * 2f) / (PD + 2);
 				break;
 			case Behavior.grappled:
 				L = P.L;
@@ -804,11 +804,11 @@ namespace MonstersShootinMonsters
 				R = P.R;
 				break;
 			case Behavior.bvirus:
-				R = (float)Math.Sin((double)PD/10d) / 5f;
+				R = (float)Math.Sin(PD/10d) / 5f;
 				PD += 1;
 				break;
 			case Behavior.svirus:
-				R = (float)Math.Sin((double)PD/10d) / 5f;
+				R = (float)Math.Sin(PD/10d) / 5f;
 				PD += 1;
 				break;
 			case Behavior.mshead: case Behavior.msbody:
