@@ -722,27 +722,27 @@ namespace MonstersShootinMonsters
 				// Each link sits (PD + 2) * 15 units out along the parent's facing and 29 units to
 				// the side, so a growing PD pushes this link further out every frame.
 				Vector2 vec5 = AngletoVector(P.R);
-				Vector2 niv5 = AngletoVector(P.R + (float)Math.PI/2);
-				L = P.L + vec5 * (PD + 2) * 15f - niv5 * 29f;
+				Vector2 across = AngletoVector(P.R + (float)Math.PI/2);
+				L = P.L + vec5 * (PD + 2) * 15f - across * 29f;
 				R = P.R;
 				break;
 				
 				
 			case Behavior.pgchain2:
 				vec5 = AngletoVector(P.R);
-				niv5 = AngletoVector(P.R + (float)Math.PI/2);
-				L = P.L + vec5 * (PD + 2) * 15f - niv5 * 29f;
+				across = AngletoVector(P.R + (float)Math.PI/2);
+				L = P.L + vec5 * (PD + 2) * 15f - across * 29f;
 				R = P.R;
 				break;
 				
 				
 			case Behavior.pgchain3:
 				vec5 = AngletoVector(R);
-				niv5 = AngletoVector(R + (float)Math.PI/2);
+				across = AngletoVector(R + (float)Math.PI/2);
 				// This link trails its own angle and then blends toward the parent's angle with
 				// weight 2 against PD, so links further out (larger PD) lag more, e.g. PD 6 moves
 				// a quarter of the way.
-				L = P.L + vec5 * PD * 15f - niv5 * 29f;
+				L = P.L + vec5 * PD * 15f - across * 29f;
 				while (R - P.R > Math.PI) R -= (float)Math.PI*2f;
 				while (P.R - R > Math.PI) R += (float)Math.PI*2f;
 				R = (R * PD + P.R * 2f) / (PD + 2);
@@ -887,14 +887,14 @@ namespace MonstersShootinMonsters
 				break;
 					case 5:
 					{
-						bool cm = (L.X > P.L.X);
+						bool side = (L.X > P.L.X);
 						// 0.0315 rad is about 2 pi / 200, so a full turn takes about 200 frames,
 						// with a radius of about 8 / 0.0315, roughly 254 units, matching the 256
 						// switch distance.
 						R -= 0.0315f; // 2pi / 200
 						L.X += (float)Math.Sin(R) * 8;
 						L.Y -= (float)Math.Cos(R) * 8;
-						if (cm != (L.X > P.L.X))
+						if (side != (L.X > P.L.X))
 						{
 							L.X = P.L.X;
 							if (L.Y < P.L.Y) PD = 2;
@@ -904,11 +904,11 @@ namespace MonstersShootinMonsters
 				break;
 					case 6:
 					{
-						bool cm = (L.X > P.L.X);
+						bool side = (L.X > P.L.X);
 						R += 0.0315f; // 2pi / 200
 						L.X += (float)Math.Sin(R) * 8;
 						L.Y -= (float)Math.Cos(R) * 8;
-						if (cm != (L.X > P.L.X))
+						if (side != (L.X > P.L.X))
 						{
 							L.X = P.L.X;
 							if (L.Y < P.L.Y) PD = 2;
@@ -918,11 +918,11 @@ namespace MonstersShootinMonsters
 				break;
 					case 7:
 					{
-						bool cm = (L.Y > P.L.Y);
+						bool side = (L.Y > P.L.Y);
 						R -= 0.0315f; // 2pi / 200
 						L.X += (float)Math.Sin(R) * 8;
 						L.Y -= (float)Math.Cos(R) * 8;
-						if (cm != (L.Y > P.L.Y))
+						if (side != (L.Y > P.L.Y))
 						{
 							L.Y = P.L.Y;
 							if (L.X < P.L.X) PD = 4;
@@ -932,11 +932,11 @@ namespace MonstersShootinMonsters
 				break;
 					case 8:
 					{
-						bool cm = (L.Y > P.L.Y);
+						bool side = (L.Y > P.L.Y);
 						R += 0.0315f; // 2pi / 200
 						L.X += (float)Math.Sin(R) * 8;
 						L.Y -= (float)Math.Cos(R) * 8;
-						if (cm != (L.Y > P.L.Y))
+						if (side != (L.Y > P.L.Y))
 						{
 							L.Y = P.L.Y;
 							if (L.X < P.L.X) PD = 4;
